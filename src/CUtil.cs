@@ -673,6 +673,11 @@ public class CUtil
 		return new Color(r, g, b, a);
 	}
 
+	public static bool isIn(FoodStore.Food food, List<FoodStore.Food> list)
+	{
+		return list.Exists(f => f.id == food.id);
+	}
+
 	public Vector3 getSafeStartPos(List<Msg1.GameData> clientList, float floorHSize)
 	{						//floorSizeHalf
 		Vector3 resp=new Vector3();

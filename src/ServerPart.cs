@@ -48,7 +48,7 @@ public class ServerPart {
         sp.connectionIdServer = nh.connectionId;
 
         NetworkWriter nw = new NetworkWriter ();
-        nw.Write((byte)Msg1.MCode11.sConnect);
+        nw.Write((byte)Msg1.MCode11.cleanStartPos);
         nw.Write(sp);
 
         byte [] b = nw.ToArray ();
@@ -391,7 +391,7 @@ public class ServerPart {
             Msg1.TextMsg tmsg = new Msg1.TextMsg ();
             tmsg.text = ctx.netText;
             NetworkWriter nw2 = new NetworkWriter ();
-            nw2.Write ((byte)Msg1.MCode11.text);
+            nw2.Write ((byte)Msg1.MCode11.textMsg);
             nw2.Write (tmsg);
             byte[] b = nw2.ToArray ();
             foreach (Msg1.GameData cd in clientList) {
@@ -515,7 +515,7 @@ public class ServerPart {
 
     private void sendCloseListMessage(Msg1.GameData cd) {
         NetworkWriter nw = new NetworkWriter();
-        nw.Write((byte)Msg1.MCode11.closeList);
+        nw.Write((byte)Msg1.MCode11.clientList);
         int nump = cd.closeList.Count;
         nw.Write(nump);
         for(int j = 0; j < nump; j++) {
@@ -610,7 +610,7 @@ public class ServerPart {
     void SendClientSnake(Msg1.GameData cd) {
         Debug.Log("=========>SendClientSnake conId="+cd.connectionId);
         NetworkWriter nw = new NetworkWriter ();
-        nw.Write((byte)Msg1.MCode11.clientSnake);
+        nw.Write((byte)Msg1.MCode11.newCD);
         nw.Write((MessageBase) cd.gd1);
         cd.gd1.sn.write(nw);
         byte [] m = nw.ToArray ();
@@ -646,7 +646,7 @@ public class ServerPart {
                     num = 0;
                 }
                 nw = new NetworkWriter ();
-                nw.Write((byte)Msg1.MCode11.allFood);
+                nw.Write((byte)Msg1.MCode11.foodData);
                 nw.Write(cd.viewDist);
                 nw.Write(cd.gd1.sn.curPos.x);
                 nw.Write(cd.gd1.sn.curPos.z);
@@ -695,14 +695,14 @@ public class ServerPart {
     }
 
     void writeNewSnake(Msg1.GameData cd, NetworkWriter nr) {
-        nr.Write((byte)Msg1.MCode11.clientSnake);
+        nr.Write((byte)Msg1.MCode11.newCD);
         nr.Write((MessageBase) cd.gd1);
         cd.gd1.sn.write(nr);
     }
 
     int getWriteBytes(Msg1.GameData cd) {
         NetworkWriter nr = new NetworkWriter ();
-        nr.Write((byte)Msg1.MCode11.clientSnake);
+        nr.Write((byte)Msg1.MCode11.newCD);
         nr.Write((MessageBase) cd.gd1);
         cd.gd1.sn.write(nr);
         return nr.Position;

@@ -1,5 +1,0 @@
-using GoogleMobileAds.Common;
-
-namespace GoogleMobileAds.Api
-{
-}

@@ -107,12 +107,14 @@ public static class Scenes
 		button("runServer", c, "Run server", ui.runServer);
 	}
 
+	// SelectSnakeUI comes first, so its Start sets up the demo before the board and the view
+	// read the context.
 	static void skins()
 	{
+		SelectSnakeUI ui = obj("SelectSnakeUI", null).AddComponent<SelectSnakeUI>();
 		board();
 		Transform c = commonUI();
 		obj("EventSystem", null).AddComponent<EventSystem>();
-		SelectSnakeUI ui = obj("SelectSnakeUI", null).AddComponent<SelectSnakeUI>();
 		ui.prev = button("prev", c, "<", ui.previous).gameObject;
 		ui.next1 = button("next1", c, ">", ui.next).gameObject;
 		ui.curr = button("curr", c, "Select", ui.select).gameObject;

@@ -152,7 +152,7 @@ public class ClientPart   {
 	}
 	private void sendSnakeName(Msg1.GameData mcd ){
 		NetworkWriter nw = new NetworkWriter();
-		nw.Write ((byte)Msg1.MCode11.textMsg);
+		nw.Write ((byte)Msg1.MCode11.snakeName);
 		Msg1.SnakeName tmsg = new Msg1.SnakeName ();
 		tmsg.objectId = mcd.gd1.objectId;
 		tmsg.name = mcd.gd1.name;

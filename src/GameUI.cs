@@ -21,7 +21,6 @@ public class GameUI : MonoBehaviour
 	private InterstitialAd interstitial;
 	void Start(){
 		ctx=Context.getContext();
-		ctx.setDefault();
 		playButton.gameObject.SetActive(false);
 		
 		Debug.Log("===========Play Count="+ctx.playCount);

@@ -61,7 +61,7 @@ public class SelectSnakeUI : MonoBehaviour
 	void Update ()
 	{
 		if (Input.GetButtonDown("Pause")) {
-			Application.LoadLevel (ctx.START_SCENE);
+			select ();
 			return;
 		}
 

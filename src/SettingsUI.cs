@@ -60,8 +60,8 @@ public class SettingsUI : MonoBehaviour
 	}
 
 	public void runServer() {
-		// runMode 1 starts this client as the server.
-		ctx.runMode=1;
+		// runModeRequest 1 starts this client as the server.
+		ctx.runModeRequest=1;
 		Application.LoadLevel (ctx.GAME_SCENE);
 	}
 

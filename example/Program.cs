@@ -33,7 +33,8 @@ public static class Program
 		while (!Engine.quitRequested) {
 			double now = clock.Elapsed.TotalSeconds;
 			string cmd;
-			if (now >= waitUntil) {
+			// A command waits until a new scene has had its first frame.
+			if (now >= waitUntil && Time.frameCount > Engine.loadFrame) {
 				if (commands.TryTake(out cmd)) run(cmd.Trim(), now);
 				else if (commands.IsCompleted) Application.Quit();
 			}

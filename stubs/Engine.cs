@@ -24,6 +24,8 @@ namespace UnityEngine
 		// Builds scene N; set by the player.
 		public static Action<int> sceneBuilder;
 		public static int loadedLevel { get; private set; } = -1;
+		// The frame at whose end the last scene loaded; its Starts run in the next frame.
+		public static int loadFrame { get; private set; }
 		public static bool quitRequested { get; internal set; }
 
 		// The live scene objects, persistent ones included; prefabs are assets and not listed.
@@ -93,6 +95,7 @@ namespace UnityEngine
 				loadingScene = false;
 			}
 			loadedLevel = level;
+			loadFrame = Time.frameCount;
 			foreach (MonoBehaviour b in behaviours()) {
 				if (!b.awoken && live(b)) wake(b);
 			}

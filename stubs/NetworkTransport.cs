@@ -109,9 +109,11 @@ namespace UnityEngine.Networking
 				Conn c = null;
 				lock (sync) {
 					// Past the topology's limit the connection is closed unseen.
+					// The accept frame goes first, before anything the game sends on this connection.
 					if (hosts.ContainsKey(h.id) && h.conns.Count < h.max) {
 						c = newConn(h, tcp);
 						c.open = true;
+						queue(c, CONTROL, new byte[] { ACCEPT });
 						push(c, NetworkEventType.ConnectEvent, 0);
 					}
 				}
@@ -119,7 +121,6 @@ namespace UnityEngine.Networking
 					tcp.Close();
 					continue;
 				}
-				queue(c, CONTROL, new byte[] { ACCEPT });
 				start(c);
 			}
 		}

@@ -118,7 +118,7 @@ public class LocalJobTests
 	public void KeysOfALocalGame()
 	{
 		using (PlayerProcess p = new PlayerProcess()) {
-			p.Show("type name Keys", "click playAgainstAI", "wait 1", "key P", "key P");
+			p.Show("type name 4", "type commandF 0 1 1 1 200 1 0.15", "click mainMenu", "type name Keys", "click playAgainstAI", "wait 1", "key P", "key P");
 			foreach (string png in new[] { "Screenshot0+.png", "Screenshot1+.png" }) {
 				Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes(Path.Combine(p.Dir, png)).Take(4));
 			}
@@ -128,13 +128,16 @@ public class LocalJobTests
 			string[] names = Snakes(frozen).Select(m => m.Groups[1].Value).Where(n => n.StartsWith("Robo")).ToArray();
 			Assert.All(names, n => Assert.Equal(Head(frozen, n), Head(later, n)));
 			Assert.DoesNotContain("snake " + names[0] + " ", p.Show("key Q", "wait 0.3"));
-			Assert.Contains("no=1 c=-1 st=0 flg=0041", p.Show("key A", "wait 2"));
-			Assert.Contains("camera size 0.16", p.Show("scroll 1"));
-			Assert.Contains("camera size 0.15", p.Show("scroll -1", "scroll -1"));
+			string east = p.Show("mouse 1280 360", "wait 1");
+			string fixedDir = p.Show("key W", "mouse 0 360", "wait 1");
+			Assert.True(Head(fixedDir, "Keys")[0] - Head(east, "Keys")[0] > 0.05f, "W keeps the direction");
 			int before = int.Parse(Snakes(p.Show()).First(m => m.Groups[1].Value == "Keys").Groups[3].Value);
 			string longer = p.Show("hold LeftShift", "scroll 1", "scroll 1", "scroll 1", "release LeftShift");
 			Assert.Contains("camera size 0.15", longer);
 			Assert.True(int.Parse(Snakes(longer).First(m => m.Groups[1].Value == "Keys").Groups[3].Value) > before);
+			Assert.Contains("no=1 c=-1 st=0 flg=0241", p.Show("key A", "wait 2"));
+			Assert.Contains("camera size 0.16", p.Show("scroll 1"));
+			Assert.Contains("camera size 0.15", p.Show("scroll -1", "scroll -1"));
 			p.Send("click selectMenu", "wait 0.5", "key Escape");
 			Assert.True(System.Threading.SpinWait.SpinUntil(() => p.Exited, 10000), "Escape quits");
 		}

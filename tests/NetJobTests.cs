@@ -95,12 +95,13 @@ public class NetJobTests
 	[Fact]
 	public void ClientSaysWhenThereIsNoServerOrItGoes()
 	{
-		using (PlayerProcess c = new PlayerProcess()) {
-			string refused = c.Show("type name 1", "wait 2");
+		using (PlayerProcess c = client("Cid")) {
+			string refused = c.Show("wait 2");
 			Assert.Contains("text msgText: Server overloaded, try latter...", refused);
 			Assert.Contains("button playAgainMenu: Go Back", refused);
 			using (PlayerProcess s = server("3")) {
-				Assert.Contains("snake Guest-", c.Show("click playAgainMenu", "wait 0.5", "type name 1", "wait 2"));
+				c.Send("click playAgainMenu", "wait 0.5", "click playAgainstHumans");
+				joined(c, "Cid");
 				s.Send("quit");
 				Assert.True(System.Threading.SpinWait.SpinUntil(() => s.Exited, 10000));
 			}

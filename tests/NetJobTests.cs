@@ -73,7 +73,7 @@ public class NetJobTests
 			joined(c, "Net");
 			string view = c.Show("wait 2");
 			Assert.Contains("snake Net colour 00FF00", view);
-			Assert.NotEmpty(names(view).Where(n => n != "Net"));
+			Assert.Contains(names(view), n => n != "Net");
 			Assert.Matches(@"food [1-9]", view);
 			Assert.Matches(@"text ScoreText\d: +\d+: Net", view);
 			Assert.Contains("snake Net colour 00FF00", s.Show());

@@ -25,20 +25,16 @@ namespace UnityEngine
 		public override int GetHashCode() { return base.GetHashCode(); }
 		public override string ToString() { return name; }
 
+		// The game instantiates only GameObjects (its prefabs).
 		public static T Instantiate<T>(T original) where T : Object
 		{
-			GameObject go = original as GameObject;
-			if (go != null) return (T)(Object)go.cloneTree(null, true);
-			Component c = (Component)(Object)original;
-			GameObject copy = c.gameObject.cloneTree(null, true);
-			return (T)(Object)copy.components[c.gameObject.components.IndexOf(c)];
+			return (T)(Object)((GameObject)(Object)original).cloneTree(null, true);
 		}
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
 		{
-			Object o = Instantiate(original);
-			Transform t = o is GameObject ? ((GameObject)o).transform : ((Component)o).transform;
-			t.position = position;
-			t.rotation = rotation;
+			GameObject o = (GameObject)Instantiate(original);
+			o.transform.position = position;
+			o.transform.rotation = rotation;
 			return o;
 		}
 		// Removal happens at the end of the frame, children with their parent.
@@ -286,16 +282,15 @@ namespace UnityEngine
 	public class Texture2D : Texture
 	{
 		public readonly int width, height;
-		Color32[] pixels, applied;
+		Color32[] pixels;
 		public Texture2D(int width, int height, TextureFormat format, bool mipChain)
 		{
 			this.width = width;
 			this.height = height;
 			pixels = new Color32[width * height];
-			applied = new Color32[width * height];
 		}
 		public void SetPixels32(Color32[] colors) { pixels = (Color32[])colors.Clone(); }
-		public void Apply() { applied = (Color32[])pixels.Clone(); }
-		public Color32[] GetPixels32() { return (Color32[])applied.Clone(); }
+		// Nothing is uploaded: there is no renderer.
+		public void Apply() { }
 	}
 }

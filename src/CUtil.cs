@@ -670,7 +670,7 @@ public class CUtil
 		if(hex.Length == 8){
 			a = byte.Parse(hex.Substring(6,2), System.Globalization.NumberStyles.HexNumber);
 		}
-		return new Color(r, g, b, a);
+		return new Color(r / 255f, g / 255f, b / 255f, a / 255f);
 	}
 
 	public static bool isIn(FoodStore.Food food, List<FoodStore.Food> list)

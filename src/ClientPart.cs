@@ -680,7 +680,7 @@ public class ClientPart   {
 		UnityEngine.Vector3 v2 = s2.getCenter();
 		// Fast reject: if the head lies outside s2's bounding circle, the per-segment scan is
 		// skipped.
-		if ((v1 - v2).magnitude  + s1.width / 2f > s2.getRadius()) 
+		if ((v1 - v2).magnitude  - s1.width / 2f > s2.getRadius()) 
 			return 0; 
 		UnityEngine.Vector3 [] sp2 = s2.getTPos ().ToArray ();
 

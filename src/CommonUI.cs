@@ -254,8 +254,8 @@ public class CommonUI : MonoBehaviour
 				float maxD=2.0f;
 				float zoomS=1.1f; //times
 				if(ctx.cam.orthographicSize>minD&&ctx.cam.orthographicSize<maxD){
-					// With min 0.2 and max 2.0, ctx.orthographicSize 1.1 gives 1 - 0.9/1.8 = 0.5.
-					zoomS=1f-(ctx.orthographicSize-minD)/(maxD-minD);
+					// With min 0.2 and max 2.0, a camera size of 1.1 gives 1 - 0.9/1.8 = 0.5.
+					zoomS=1f-(ctx.cam.orthographicSize-minD)/(maxD-minD);
 				}
 				gd.txt.transform.localScale=new Vector3(zoomS,zoomS,zoomS);
 			}

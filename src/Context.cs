@@ -170,7 +170,7 @@ public class Context
 		if(s.Length>4){foodAmount=int.Parse(s[4]);}
 		// Parsed as an integer, so a fractional size here throws; the result is capped at 5.
 		if(s.Length>5){floorHSize=int.Parse(s[5]);}
-		if(s.Length>6){orthographicSize=float.Parse(s[6]);}
+		if(s.Length>6){orthographicSize=float.Parse(s[6],System.Globalization.CultureInfo.InvariantCulture);}
 		if(floorHSize>5f){floorHSize=5f;}
 	}
 
@@ -230,7 +230,7 @@ public class Context
 			if(fs.compareList(ff,ff1)!=0)
 			{
 				Debug.Log("*************error for "+i+" v="+v+" dist="+dist);
-				break;
+				return;
 			}
 			Debug.Log("k="+i+" dist="+dist+" size="+ff.Count);
 		}

@@ -52,7 +52,6 @@ public class EvadeAction
 
 	public float Update(float dt)
 	{
-		turnTime1 = 0;
 		if (turnTime1 < actionTime)
 		{
 			turnTime1 += dt;

@@ -61,10 +61,10 @@ public class FoodAction
 		if (turnTime1 < actionTime)
 		{
 			turnTime1 += dt;
-			tang = bo.gd.gd1.sn.tgtAng;
 			
 			if (bo.gd == null)
 				return 1;
+			tang = bo.gd.gd1.sn.tgtAng;
 
 			foodT = null;
 			// The search runs only when the reflex interval passes; between passes apply keeps the

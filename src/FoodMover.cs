@@ -197,6 +197,7 @@ public class FoodMover : MonoBehaviour
             v2.x+=v.x*eatSpeed*speed1*Time.deltaTime;
             v2.z+=v.z*eatSpeed*speed1*Time.deltaTime;
             this.transform.position = v2;
+            return;
         }
 
         // State 2 freezes the piece; it is no longer moved, scaled or glossed.

@@ -349,10 +349,10 @@ public class FoodStore
                         n4++;
                     }
                 }
+                tt += ls.Count;
             }
         }
 
-        // tt is never incremented, so this sets totalFoodNum to 0.
         totalFoodNum = tt;
         Debug.Log("cleanupFood: totalFoodNum 0-4 " + n0 + " " + n1 + " " + n2 + " " + n3 + " ");
     }

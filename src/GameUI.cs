@@ -138,7 +138,7 @@ public class GameUI : MonoBehaviour
 	private int fps;
 	void  Update(){
 		if(Input.GetKeyDown(KeyCode.P)){
-			Application.CaptureScreenshot("Screenshot"+ctx.pInd+"+.png",3);
+			Application.CaptureScreenshot("Screenshot"+ctx.pInd+".png",3);
 			ctx.pInd++;
 		}
 		// Counts frames per second. Subtracting 1 instead of zeroing keeps the leftover time.

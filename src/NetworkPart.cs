@@ -185,11 +185,11 @@ public class NetworkPart : MonoBehaviour
                 break;
             case NetworkEventType.DisconnectEvent:
                 Debug.Log("clientUpdateReceive NetworkEventType.DisconnectEvent");
-                m_serverConnectionId = -1;
                 ctx.cPart.disconnect();
                 // A disconnect from the server shuts down the local host too, so later receive
                 // calls return 0.
                 quitClient();
+                m_serverConnectionId = -1;
                 break;
             case NetworkEventType.DataEvent:
                 // Only the connection recorded at ConnectEvent may deliver data. Anything else is

@@ -67,7 +67,7 @@ public class RenderSnake : MonoBehaviour
 
 		while (sn.getTPos().Count>bPart.Count) {
 
-			GameObject ng=Context.getContext().skinManager.getSegment(sn.style,bPart.Count+pp);
+			GameObject ng=Context.getContext().skinManager.getSegment(sn.style,pp);
 
 			ng.transform.localScale = new Vector3(sn.width, sn.width, sn.width);
 			ng.name = "Sect-" + pp;

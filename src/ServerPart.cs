@@ -116,7 +116,7 @@ public class ServerPart {
                 if (gd1 == null) {
                     gd1 = new Msg1.GameData ();
                     gd1.nh = nh;
-                    gd1.flags = si.flags;
+                    gd1.flags = si.flags & ~(Msg1.SBOT | Msg1.NO_COLIDE);
                     if ((gd1.flags & Msg1.LBOT) > 0) {               
                         gd1.flags = gd1.flags & ~Msg1.LBOT;
                         gd1.flags = gd1.flags | Msg1.RBOT;
@@ -137,7 +137,7 @@ public class ServerPart {
                     gd1.mcont.vp.curLen = gd1.gd1.sn.getLength ();
                     clientList.Add (gd1);
                 } else {
-                    Debug.Log ("222Server : Duplicate CLIENT objId=" + si.objectId + " cd.nh.conId=" + gd1.nh.conId + " cd1.nh.conId=" + gd.nh.conId + " flags=" + gd1.flags.ToString ("X4"));
+                    Debug.Log ("222Server : Duplicate CLIENT objId=" + si.objectId + " cd.nh.conId=" + gd1.nh.conId + " cd1.nh.conId=" + nh.conId + " flags=" + gd1.flags.ToString ("X4"));
                 }
                 break;
             case Msg1.MCode11.moveSnake:
@@ -184,7 +184,7 @@ public class ServerPart {
                             gd1.gd1.rs.refreshUI();
                     }
                     Debug.Log ("=======GOT NAME MSG =================cd.flags=" + gd1.flags.ToString("X4") + " sname.flags=" + sname.flags.ToString("X4") + " name=" + sname.name);
-                    gd1.flags = sname.flags;
+                    gd1.flags = sname.flags & ~(Msg1.SBOT | Msg1.NO_COLIDE);
                     if ((gd1.flags & Msg1.LBOT) > 0) {               
                         gd1.flags = gd1.flags & ~Msg1.LBOT;
                         gd1.flags = gd1.flags | Msg1.RBOT;
@@ -279,6 +279,7 @@ public class ServerPart {
                                     sendData ("updateClients", cd, nw2, unrelChannel); 
                                 }
                                 lim2 = 0;
+                                nw1 = new NetworkWriter ();
                             }
                         }
                     }
@@ -520,7 +521,7 @@ public class ServerPart {
         nw.Write(nump);
         for(int j = 0; j < nump; j++) {
             nw.Write(cd.closeList[j].gd1.objectId);
-            nw.Write(cd.flags);
+            nw.Write(cd.closeList[j].flags);
         }
         byte [] b = nw.ToArray();
         sendData("sendCloseListMessage" , cd, b);
@@ -572,7 +573,7 @@ public class ServerPart {
     int hitCheck(Snake s1, Snake s2) {
         Vector3 a = s1.curPos;
         a.y = 0;
-        if (((a) - s2.getCenter ()).magnitude + s1.width / 2 > s2.getRadius ()) {
+        if (((a) - s2.getCenter ()).magnitude - s1.width / 2 > s2.getRadius ()) {
             return 0;
         }
         Vector3[] sa = s2.getTPos().ToArray();

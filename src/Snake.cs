@@ -217,7 +217,7 @@ public class Snake : MessageBase {
 				if (lastOffset < 0) {
 					lastOffset = 0;
 				}
-				pos.Add (new Vector3 (10000f, 0, pos.Count + 1));//test code
+				pos.Add (pos [pos.Count - 1]);
 				flam = lastOffset / offset;
 			}
 		} else if (pos.Count > 3) {
@@ -232,7 +232,7 @@ public class Snake : MessageBase {
 			}
 			flam = lastOffset / offset;
 		}
-		curLength = lastOffset + width + offset * (pos.Count - 1);
+		curLength = lastOffset + width + offset * (pos.Count - 2);
 		ctx = Context.getContext ();
 		if (curLength < 0.5f) {
 			width = getVal (curLength, ctx.startSnakeLen, 0.5f, ctx.startSnakeWidth, 0.017f);
@@ -356,7 +356,6 @@ public class Snake : MessageBase {
 				curAng -= rs;
 			}
 		}
-		curAng = (int)curAng;
 		if (tgtAng > 180) {
 			tgtAng -= 360;
 		}

@@ -22,11 +22,14 @@ public class SpeedAction
 	}
 
 	/// <summary>
-	/// Clears the flag without touching speeds; only the timer running out in Update restores
-	/// normal speeds.
+	/// Clears the flag; a boost still running is ended at once with normal speeds.
 	/// </summary>
 	public void Stop()
 	{
+		if (actionFlag)
+		{
+			OnStop ();
+		}
 		actionFlag = false;
 	}
 	

@@ -67,6 +67,44 @@ public class GameRuleTests
 	}
 
 	[Fact]
+	public void HexColoursAreReadAsBytes()
+	{
+		Assert.Equal("FF8000", CUtil.colorToHex(CUtil.hexToColor("#FF8000")));
+	}
+
+	[Fact]
+	public void SnakeTurnsBySmallStepsInBothDirections()
+	{
+		Snake sn = Snake.createInstance(0.015f, 0.045f, 0.3f, Vector3.forward);
+		sn.curAng = 10;
+		sn.tgtAng = 20;
+		sn.moveSlit(0.5f);
+		Assert.Equal(10.5f, sn.curAng, 3);
+		sn.tgtAng = 0;
+		sn.moveSlit(0.5f);
+		Assert.Equal(10f, sn.curAng, 3);
+	}
+
+	[Fact]
+	public void BotActionsEndWhenTheirTimeRunsOutOrTheyAreStopped()
+	{
+		Msg1.GameData me = snake(0.1f, "me", Msg1.LBOT);
+		Msg1.GameData other = snake(0.1f, "other", Msg1.LBOT);
+		BotControl bc = new BotControl(BotControl.GEN_CLIENT_BOTS1, new List<Msg1.GameData> { me, other }, new FoodStore(1f, 2), ctx);
+		BotObject1 bot = new BotObject1(bc, me, 99f);
+		// The other snake lies on the head, so evading goes on until its time runs out.
+		EvadeAction evade = new EvadeAction(bot);
+		evade.Start(0.5f, 180, 2f, 2f, 0.001f);
+		System.Threading.Thread.Sleep(20);
+		Assert.Equal(new float[] { 1, 1, 0 }, new float[] { evade.Update(0.3f), evade.Update(0.3f), evade.Update(0.3f) });
+		bot.speed.Start(10f);
+		bot.speed.Update(0.1f);
+		Assert.Equal(Context.fastSpeed, me.mcont.vp.speed);
+		bot.speed.Stop();
+		Assert.Equal(Context.normalSpeed, me.mcont.vp.speed);
+	}
+
+	[Fact]
 	public void BoostNeedsMoreThanOnePointTwoTimesTheStartLength()
 	{
 		CUtil ut = new CUtil();

@@ -119,7 +119,7 @@ public class LocalJobTests
 	{
 		using (PlayerProcess p = new PlayerProcess()) {
 			p.Show("type name 4", "type commandF 0 1 1 1 200 1 0.15", "click mainMenu", "type name Keys", "click playAgainstAI", "wait 1", "key P", "key P");
-			foreach (string png in new[] { "Screenshot0+.png", "Screenshot1+.png" }) {
+			foreach (string png in new[] { "Screenshot0.png", "Screenshot1.png" }) {
 				Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes(Path.Combine(p.Dir, png)).Take(4));
 			}
 			string frozen = p.Show("key Z", "wait 2");

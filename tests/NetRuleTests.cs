@@ -128,6 +128,55 @@ public class NetRuleTests
 		}
 	}
 
+	[Fact]
+	public void ServerSendsEachSnakesMovesInAPacketOfItsOwn()
+	{
+		ctx.setDefault();
+		ctx.serverBotNum = 3;
+		ctx.runModeRequest = 1;
+		Engine.sceneBuilder = Scenes.Build;
+		Engine.LoadLevel(1);
+		Engine.Frame(0.02f);
+		try {
+			int host = NetworkTransport.AddHost(new HostTopology(new ConnectionConfig(), 2), 0);
+			byte err;
+			int con = NetworkTransport.Connect(host, "127.0.0.1", ctx.portNum, 0, out err);
+			byte[] buf = new byte[6000];
+			int c, channel, size;
+			for (int i = 0; i < 200 && NetworkTransport.ReceiveFromHost(host, out c, out channel, buf, buf.Length, out size, out err) != NetworkEventType.DataEvent; i++) {
+				Engine.Frame(0.02f);
+				Thread.Sleep(10);
+			}
+			NetworkReader start = new NetworkReader(buf);
+			Assert.Equal((byte)Msg1.MCode11.cleanStartPos, start.ReadByte());
+			Msg1.GameData gd = CUtil.makeBot(1, 0, Vector3.zero, Vector3.forward, null);
+			gd.gd1.objectId = start.ReadMessage<Msg1.StartPos>().objectId;
+			gd.gd1.clientSnake = 1;
+			gd.flags = gd.gd1.flags = Msg1.LHUM;
+			Msg1.ClientStat stat = new Msg1.ClientStat();
+			stat.viewDist = 10f;
+			byte[] hello = join(gd.mcont.genNewSnake(gd), message(Msg1.MCode11.clientStat, w => w.Write(stat)));
+			NetworkTransport.Send(host, con, 0, hello, hello.Length, out err);
+			int moves = 0;
+			for (int i = 0; i < 300 && moves < 40; i++) {
+				Engine.Frame(0.02f);
+				Thread.Sleep(10);
+				while (NetworkTransport.ReceiveFromHost(host, out c, out channel, buf, buf.Length, out size, out err) == NetworkEventType.DataEvent) {
+					NetworkReader nr = new NetworkReader(buf);
+					HashSet<int> snakes = new HashSet<int>();
+					while (nr.Position < size && nr.ReadByte() == (byte)Msg1.MCode11.moveSnake) {
+						snakes.Add(nr.ReadMessage<Msg1.MoveSnake>().objectId);
+						moves++;
+					}
+					Assert.True(snakes.Count <= 1, "moves of " + snakes.Count + " snakes in one packet");
+				}
+			}
+			Assert.True(moves > 0);
+		} finally {
+			ctx.netPart.quitServer();
+		}
+	}
+
 	// Runs the server's frames and gathers one connection's events until the last one wanted.
 	static string events(int host, int connection, string last)
 	{

@@ -108,13 +108,7 @@ public class NetRuleTests
 	[Fact]
 	public void ServerRefusesConnectionsPastItsLimit()
 	{
-		ctx.setDefault();
-		ctx.maxConnections = 1;
-		ctx.serverBotNum = 0;
-		ctx.runModeRequest = 1;
-		Engine.sceneBuilder = Scenes.Build;
-		Engine.LoadLevel(1);
-		Engine.Frame(0.02f);
+		startServer(0, 1);
 		try {
 			int host = NetworkTransport.AddHost(new HostTopology(new ConnectionConfig(), 2), 0);
 			byte err;
@@ -131,12 +125,7 @@ public class NetRuleTests
 	[Fact]
 	public void ServerSendsEachSnakesMovesInAPacketOfItsOwn()
 	{
-		ctx.setDefault();
-		ctx.serverBotNum = 3;
-		ctx.runModeRequest = 1;
-		Engine.sceneBuilder = Scenes.Build;
-		Engine.LoadLevel(1);
-		Engine.Frame(0.02f);
+		startServer(3, 50);
 		try {
 			int host = NetworkTransport.AddHost(new HostTopology(new ConnectionConfig(), 2), 0);
 			byte err;
@@ -175,6 +164,18 @@ public class NetRuleTests
 		} finally {
 			ctx.netPart.quitServer();
 		}
+	}
+
+	// Starts the game scene as a server with that many bots and connections.
+	static void startServer(int bots, int connections)
+	{
+		ctx.setDefault();
+		ctx.maxConnections = connections;
+		ctx.serverBotNum = bots;
+		ctx.runModeRequest = 1;
+		Engine.sceneBuilder = Scenes.Build;
+		Engine.LoadLevel(1);
+		Engine.Frame(0.02f);
 	}
 
 	// Runs the server's frames and gathers one connection's events until the last one wanted.

@@ -23,15 +23,20 @@ public class NetJobTests
 		p.Send("click selectSkin", "click next", "click select", "type name 4", "type commandF 0 1 1 1 200 1 2", "type serverIPF 1", "click mainMenu", "type name " + name, "click playAgainstHumans");
 		return p;
 	}
-	// Waits until the client's snake is in play, joining again if it spawned at the edge and died,
-	// and steers it toward the middle of the board.
+	// Waits until the client's snake is in play and, steered toward the middle of the board, still is a
+	// second later, joining again if it spawned at the edge and died.
 	static string joined(PlayerProcess c, string name)
 	{
 		string view = c.Show("wait 1");
-		for (int i = 0; i < 3 && !view.Contains("snake " + name + " "); i++) view = c.Show("click playAgainMenu", "wait 1");
-		Assert.True(view.Contains("snake " + name + " "), c.Output + c.Log);
-		float[] head = LocalJobTests.Head(view, name);
-		c.Send("mouse " + (640 - 300 * head[0]) + " " + (360 - 300 * head[1]));
+		for (int i = 0; i < 4; i++) {
+			if (view.Contains("snake " + name + " ")) {
+				float[] head = LocalJobTests.Head(view, name);
+				view = c.Show("mouse " + (640 - 300 * head[0]) + " " + (360 - 300 * head[1]), "wait 1");
+				if (view.Contains("snake " + name + " ")) return view;
+			}
+			view = c.Show("click playAgainMenu", "wait 1");
+		}
+		Assert.Fail(c.Output + c.Log);
 		return view;
 	}
 	static bool listening(int port)

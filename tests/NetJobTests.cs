@@ -77,6 +77,8 @@ public class NetJobTests
 		using (PlayerProcess c = client("Net")) {
 			joined(c, "Net");
 			string view = c.Show("wait 2");
+			// Other snakes reach this view at the server's once-a-second close-list tick.
+			for (int i = 0; i < 3 && !names(view).Any(n => n != "Net"); i++) view = c.Show("wait 1");
 			Assert.Contains("snake Net colour 00FF00", view);
 			Assert.Contains(names(view), n => n != "Net");
 			Assert.Matches(@"food [1-9]", view);

@@ -79,8 +79,7 @@ public class MoveControls
             nr = new NetworkWriter();
         }
 
-        // The leading byte is the message type: 1 new snake, 2 move, 4 dead, 6 client stat.
-        nr.Write((byte)2);
+        nr.Write((byte)Msg1.MCode11.moveSnake);
         nr.Write(ms);
         byte[] ba = nr.ToArray();
         return (ba);
@@ -89,7 +88,7 @@ public class MoveControls
     public byte[] genClientStat(Msg1.ClientStat cs)
     {
         NetworkWriter nr = new NetworkWriter();
-        nr.Write((byte)6);
+        nr.Write((byte)Msg1.MCode11.clientStat);
         nr.Write(cs);
         byte[] ba = nr.ToArray();
         return (ba);
@@ -101,7 +100,7 @@ public class MoveControls
     public byte[] genDeadSnake(Msg1.GameData gd)
     {
         NetworkWriter nr = new NetworkWriter();
-        nr.Write((byte)4);
+        nr.Write((byte)Msg1.MCode11.deadSnake);
         Msg1.DeadSnake b = new Msg1.DeadSnake();
         b.objectId = gd.gd1.objectId;
         nr.Write(b);
@@ -112,7 +111,7 @@ public class MoveControls
     public byte[] genNewSnake(Msg1.GameData gd)
     {
         NetworkWriter nr = new NetworkWriter();
-        nr.Write((byte)1);
+        nr.Write((byte)Msg1.MCode11.newCD);
         // The snake body is written after gd1, so readers must read in the same order.
         nr.Write(gd.gd1);
         gd.gd1.sn.write(nr);
@@ -126,7 +125,7 @@ public class MoveControls
 
     private void writeNewSnake(Msg1.GameData cd, NetworkWriter nr)
     {
-        nr.Write((byte)1);
+        nr.Write((byte)Msg1.MCode11.newCD);
         nr.Write(cd.gd1);
         cd.gd1.sn.write(nr);
     }

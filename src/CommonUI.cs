@@ -201,7 +201,7 @@ public class CommonUI : MonoBehaviour
 			}			
 		}
 		// Expects ctx.scTable.scText and scNum to hold at least ten entries.
-		for(int i=0;i<10;i++){
+		for(int i=0;i<nsc;i++){
 			string test=" ";
 			if(i==9){
 				test=string.Empty;

@@ -99,7 +99,7 @@ public class Context
 	private string cmd=string.Empty;
 	public static bool freezeBots = false;
 	public float demoMode=0;
-	private float oneDeg=0.0174532925f;
+	private float oneDeg=Mathf.Deg2Rad;
 	private float PI=Mathf.PI;
 	private float PI2=2f*Mathf.PI;
 	CUtil ut=new CUtil();

@@ -149,11 +149,11 @@ public class GameUI : MonoBehaviour
 			time1-=1f;
 			frameRate="fps="+fps;
 			fps=0;
-			if(ctx.runMode!=1f){
+			if(ctx.runMode!=serverMode){
 				infoText.text=ctx.clientInfoText;
 			}
 		}
-		if(ctx.runMode!=1f){
+		if(ctx.runMode!=serverMode){
 			// A version error is checked first and returns early, so no other message replaces it.
 			if((ctx.clientState&ctx.C_VERSIONERROR)>0){
 				msgText.text="You need new version of this app.";

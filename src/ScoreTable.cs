@@ -27,10 +27,10 @@ public class ScoreTable : MessageBase
     {
         if (score == null)
         {
-            score = new int[10];
-            names = new string[10];
+            score = new int[nsc];
+            names = new string[nsc];
         }
-        for (int i = 0; i < 10; i++)
+        for (int i = 0; i < nsc; i++)
         {
             names[i] = string.Empty;
             score[i] = -1;
@@ -42,7 +42,7 @@ public class ScoreTable : MessageBase
                 int f = -1;
                 // Walks from the bottom up, so f ends as the highest slot this score beats. A slot
                 // already holding the same name is skipped.
-                for (int i = 9; i >= 0; i--)
+                for (int i = nsc - 1; i >= 0; i--)
                 {
                     if (gd.gd1.sn.getScore() > score[i] && names[i] != gd.gd1.name)
                         f = i;
@@ -50,7 +50,7 @@ public class ScoreTable : MessageBase
                 if (f >= 0)
                 {
                     // Shifts lower entries down one place. The last entry drops out.
-                    for (int i = 9; i > f; i--)
+                    for (int i = nsc - 1; i > f; i--)
                     {
                         score[i] = score[i - 1];
                         names[i] = names[i - 1];

@@ -9,10 +9,6 @@ public class SelectSnakeUI : MonoBehaviour
 	public GameObject prev;
 	public GameObject next1;
 	public GameObject curr;
-	/// <summary>
-	/// Configures the shared context so this scene runs as a static-camera demo with no bots or
-	/// food.
-	/// </summary>
 	float serverMode = 1f;
 	float clientMode = 2f;
 	float clientModeLocal = 3f;
@@ -27,6 +23,10 @@ public class SelectSnakeUI : MonoBehaviour
 	/// </summary>
 	private static int curInd = 0;
 	// Use this for initialization
+	/// <summary>
+	/// Configures the shared context so this scene runs as a static-camera demo with no bots or
+	/// food.
+	/// </summary>
 	void Start ()
 	{
 		ctx = Context.getContext ();
@@ -42,7 +42,7 @@ public class SelectSnakeUI : MonoBehaviour
 		ctx.maxFoodAmount=0;
 		ctx.eatFood = true;
 		ctx.noServerUI = false;
-		ctx.runMode=3;
+		ctx.runMode=clientModeLocal;
 		ctx.demoMode=1;
 		ctx.netPart.init ();
 		EventSystem es = GameObject.Find ("EventSystem").GetComponent<EventSystem> ();

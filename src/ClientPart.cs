@@ -188,7 +188,7 @@ public class ClientPart   {
 					// as a transient error.
 					spo = nr.ReadMessage<Msg1.StartPos> ();
 				}catch(System.Exception ex){
-					Debug.Log (ex.Message.ToString());
+					Debug.Log (ex.Message);
 					ctx.clientState |= ctx.C_VERSIONERROR;//wrong version
 					return;
 				}

@@ -166,12 +166,12 @@ public class FoodStore
                     // On the server only bots grow here.
                     if ((gd.flags & Msg1.SBOT) > 0)
                     {
-                        gd.mcont.vp.curLen += gd.gd1.sn.getGrowLength((int)fd.value);
+                        gd.mcont.vp.curLen += gd.gd1.sn.getGrowLength(fd.value);
                     }
                 }
                 else
                 {
-                    gd.mcont.vp.curLen += gd.gd1.sn.getGrowLength((int)fd.value);
+                    gd.mcont.vp.curLen += gd.gd1.sn.getGrowLength(fd.value);
                 }
 
                 // In this mode only the first living piece found is eaten per call.

@@ -26,7 +26,7 @@ public class MoveControls
      */
     private float smoothRender = 1;
     private float oneDeg = (1 / 360.0f) * (2 * Mathf.PI);
-    private float PI = ((float)Mathf.PI);
+    private float PI = Mathf.PI;
     public float onMouseExit = 1;
     public float autoTurn = 1;
 

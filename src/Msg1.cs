@@ -153,7 +153,7 @@ public class Msg1
             // Signed ints are cast to UInt32 for packing. A negative value becomes a large
             // unsigned number and casts back to the same int on read.
             writer.WritePackedUInt32((UInt32)objectId);
-            writer.WritePackedUInt32((UInt32)style);
+            writer.WritePackedUInt32(style);
             writer.WritePackedUInt32((UInt32)flags);
         }
         public override void Deserialize(NetworkReader reader)
@@ -325,7 +325,7 @@ public class Msg1
         {
             writer.WritePackedUInt32((UInt32)objectId);
             writer.Write(name);
-            writer.WritePackedUInt32((UInt32)clientSnake);
+            writer.WritePackedUInt32(clientSnake);
             writer.Write(paramsChanged);
             writer.WritePackedUInt32((UInt32)flags);
         }

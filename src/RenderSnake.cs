@@ -163,11 +163,11 @@ public class RenderSnake : MonoBehaviour
 		deg = sn.tgtAng - 90;
 
 		if (REye != null) {
-			Vector3 ro = new Vector3 (0, (float)deg, 0);
+			Vector3 ro = new Vector3 (0, deg, 0);
 			REye.transform.rotation = Quaternion.Euler (ro);
 		}
 		if (LEye != null) {
-			Vector3 ro = new Vector3 (0, (float)deg, 0);
+			Vector3 ro = new Vector3 (0, deg, 0);
 			LEye.transform.rotation = Quaternion.Euler (ro);
 		}
 	}

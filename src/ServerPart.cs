@@ -158,7 +158,7 @@ public class ServerPart {
                 if (gd != null) {
                     NetworkWriter nw = new NetworkWriter ();
                     nw.Write((byte)Msg1.MCode11.moveSnake);
-                    nw.Write((MessageBase) ms);
+                    nw.Write(ms);
                     gd.uMessages.Add(nw.ToArray ());
                 }
                 break;
@@ -612,7 +612,7 @@ public class ServerPart {
         Debug.Log("=========>SendClientSnake conId="+cd.connectionId);
         NetworkWriter nw = new NetworkWriter ();
         nw.Write((byte)Msg1.MCode11.newCD);
-        nw.Write((MessageBase) cd.gd1);
+        nw.Write(cd.gd1);
         cd.gd1.sn.write(nw);
         byte [] m = nw.ToArray ();
         sendData("SendClientSnake" , cd, m);
@@ -697,14 +697,14 @@ public class ServerPart {
 
     void writeNewSnake(Msg1.GameData cd, NetworkWriter nr) {
         nr.Write((byte)Msg1.MCode11.newCD);
-        nr.Write((MessageBase) cd.gd1);
+        nr.Write(cd.gd1);
         cd.gd1.sn.write(nr);
     }
 
     int getWriteBytes(Msg1.GameData cd) {
         NetworkWriter nr = new NetworkWriter ();
         nr.Write((byte)Msg1.MCode11.newCD);
-        nr.Write((MessageBase) cd.gd1);
+        nr.Write(cd.gd1);
         cd.gd1.sn.write(nr);
         return nr.Position;
     }

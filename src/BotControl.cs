@@ -97,10 +97,7 @@ public class BotControl
 		vdir.Normalize();
 	
 		Msg1.GameData gd=CUtil.makeBot(style,0,pos,vdir,fs);
-		BotObject bo;	
-		bo=new BotObject1(this,gd,botType);
-		
-		gd.bot=bo;
+		gd.bot=new BotObject1(this,gd,botType);
 		
 		
 		return gd;

@@ -279,10 +279,8 @@ public class BotObject1:BotObject
 	}
 	public float rnd(float f1, float f2)
 	{
-		float f=0f;
 		// Maps rnd() from [-1,1) onto [f1,f2).
-		f=f1+(rnd()+1f)*0.5f*(f2-f1);
-		return f;
+		return f1+(rnd()+1f)*0.5f*(f2-f1);
 	}
 	public float rnd()
 	{

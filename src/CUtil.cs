@@ -33,10 +33,6 @@ public class CUtil
 	{
 		Msg1.GameData ba = new Msg1.GameData();
 		Context ctx = Context.getContext();
-		CUtil ut = new CUtil();
-
-		Vector3 startPos = new Vector3();
-
 		if (size == 1)
 			ba.gd1.sn = Snake.createInstance(ctx.selectSnakeWidth, ctx.selectSnakeLen, ctx.startSnakeOffset, vd);
 		else

@@ -633,7 +633,6 @@ public class ClientPart   {
 			fs2.pos.y = sn1.getTPos () [ind].z;
 			fs2.value = 1;
 			ctx.cFoodStore.addFood(fs2);
-			float lg = sn1.getGrowLength (-1f);
 			gd.mcont.vp.curLen += gd.gd1.sn.getGrowLength (-1f);
 		}
 		// Snakes longer than 5 times their initial length, when not speeding, also shed one unit
@@ -647,7 +646,6 @@ public class ClientPart   {
 			fs2.pos.y = sn1.getTPos () [ind].z;
 			fs2.value = 1;
 			ctx.cFoodStore.addFood(fs2);
-			float lg = sn1.getGrowLength (-1f);
 			gd.mcont.vp.curLen += gd.gd1.sn.getGrowLength (-1f);
 		}
 	}

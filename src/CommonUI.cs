@@ -202,10 +202,6 @@ public class CommonUI : MonoBehaviour
 		}
 		// Expects ctx.scTable.scText and scNum to hold at least ten entries.
 		for(int i=0;i<nsc;i++){
-			string test=" ";
-			if(i==9){
-				test=string.Empty;
-			}
 			scText[i].GetComponent<Text>().text=ctx.scTable.scText[i];
 			scNum[i].GetComponent<Text>().text=ctx.scTable.scNum[i];
 		}

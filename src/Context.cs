@@ -206,7 +206,6 @@ public class Context
 		float BOARD_SIZE=5f;
 		int FOODSIZE=50;
 		float FOODDIST=0.1f;
-		float time0=0;
 		FoodStore fs=new FoodStore(BOARD_SIZE,FOODSIZE);
 		System.Random rr=new System.Random();
 		int food_amount=10000;

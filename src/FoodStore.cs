@@ -314,9 +314,6 @@ public class FoodStore
         int n2 = 0;
         int n3 = 0;
         int n4 = 0;
-        int n5 = 0;
-
-        List<Food> ns = new List<Food>();
 
         int tt = 0;
 
@@ -362,8 +359,6 @@ public class FoodStore
      */
     public void cleanupFood()
     {
-        List<Food> ns = new List<Food>();
-
         int tt = 0;
 
         for (int i = -halfSect; i <= halfSect; i++)
@@ -386,10 +381,6 @@ public class FoodStore
      */
     public void cleanupFarFood(Vector2 pos, float farDist)
     {
-        List<Food> ns = new List<Food>();
-
-        int tt = 0;
-
         Vector2 p;
         p.x = pos.x;
         p.y = pos.y;
@@ -432,7 +423,6 @@ public class FoodStore
         p.x -= curPos.x;
         p.y -= curPos.z;
 
-        Vector2 pp = p;
         // Removes items of any state, and none of their game objects are destroyed.
         lft.RemoveAll(r => (p-r.pos).magnitude>dist);
     }

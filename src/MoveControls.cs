@@ -81,8 +81,7 @@ public class MoveControls
 
         nr.Write((byte)Msg1.MCode11.moveSnake);
         nr.Write(ms);
-        byte[] ba = nr.ToArray();
-        return (ba);
+        return nr.ToArray();
     }
 
     public byte[] genClientStat(Msg1.ClientStat cs)
@@ -90,8 +89,7 @@ public class MoveControls
         NetworkWriter nr = new NetworkWriter();
         nr.Write((byte)Msg1.MCode11.clientStat);
         nr.Write(cs);
-        byte[] ba = nr.ToArray();
-        return (ba);
+        return nr.ToArray();
     }
 
     /*
@@ -104,8 +102,7 @@ public class MoveControls
         Msg1.DeadSnake b = new Msg1.DeadSnake();
         b.objectId = gd.gd1.objectId;
         nr.Write(b);
-        byte[] ba = nr.ToArray();
-        return (ba);
+        return nr.ToArray();
     }
 
     public byte[] genNewSnake(Msg1.GameData gd)
@@ -115,8 +112,7 @@ public class MoveControls
         // The snake body is written after gd1, so readers must read in the same order.
         nr.Write(gd.gd1);
         gd.gd1.sn.write(nr);
-        byte[] ba = nr.ToArray();
-        return (ba);
+        return nr.ToArray();
     }
 
     private void applySnakeChanges(Msg1.GameData gd, byte[] b)

@@ -425,14 +425,12 @@ public class NetworkPart : MonoBehaviour
         m_hostId = NetworkTransport.AddHost(topology, 0, null);
         byte error;
 
-       string name=string.Empty;
-        name=ctx.serverIP;
-        int pr = ctx.portNum;
+        string name=ctx.serverIP;
        System.Net.IPHostEntry hostInfo = System.Net.Dns.GetHostEntry(name);
         // Uses the first resolved address whatever its family. This throws if the name resolves to
         // nothing.
         string ipAddr = hostInfo.AddressList[0].ToString();
-        NetworkTransport.Connect(m_hostId, ipAddr, pr, 0, out error);
+        NetworkTransport.Connect(m_hostId, ipAddr, ctx.portNum, 0, out error);
         Debug.Log("clientStart: name =" + name +" ip="+ipAddr+" port=" + ctx.portNum + " host_id=" + m_hostId + " error=" + error);
         ctx.cPart = new ClientPart(m_hostId,relClientChannel, unrelClientChannel);
     }
@@ -490,7 +488,6 @@ public class NetworkPart : MonoBehaviour
     {
         try
         {
-            System.Text.ASCIIEncoding _encode = new System.Text.ASCIIEncoding();
             System.Net.IPHostEntry _hostEntry = System.Net.Dns.GetHostEntry(server);
             foreach (System.Net.IPAddress _entry in _hostEntry.AddressList)
             {

@@ -186,8 +186,7 @@ public class RenderSnake : MonoBehaviour
 		if (gg == null) {
 			Debug.Log ("skin manager returns null");
 		}
-		Transform ee = null;
-		ee = gg.transform.Find ("Head/REye");
+		Transform ee = gg.transform.Find ("Head/REye");
 		if (ee != null) {
 			rs.REye = ee.gameObject;
 		}

@@ -84,8 +84,7 @@ public class ScoreTable : MessageBase
         NetworkWriter writer_=new NetworkWriter();
         writer_.Write((byte)Msg1.MCode11.scoreTable);
         writer_.Write(this);
-        byte[] uMessage=writer_.ToArray();
-        return uMessage;
+        return writer_.ToArray();
     }
     public override void Serialize(NetworkWriter writer)
     {

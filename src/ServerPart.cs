@@ -246,8 +246,6 @@ public class ServerPart {
             if (cd.connectionId >= 0) {
                 float lim1 = 1000;
                 float lim2 = 0;
-                float lim3 = 1.0f;
-                lim3 = 0;
 
                 NetworkWriter nw1 = new NetworkWriter ();
                 foreach (Msg1.GameData cd1 in cd.closeList)  {
@@ -301,11 +299,10 @@ public class ServerPart {
 
     private void updateSnakesInView(Msg1.GameData gd) {
         foreach (Msg1.GameData cd in gd.closeList) {
-            Msg1.GameData item = cd;
             gd.gd1.flags = gd.flags;
-            if (!gd.closeListOld.Exists(it => it.gd1.objectId == item.gd1.objectId)) {
+            if (!gd.closeListOld.Exists(it => it.gd1.objectId == cd.gd1.objectId)) {
                 NetworkWriter nw = new NetworkWriter();
-                writeNewSnake (item, nw);
+                writeNewSnake (cd, nw);
                 byte[] b = nw.ToArray();
                 sendData("updateSnakesInView", gd, b);
             }
@@ -495,7 +492,6 @@ public class ServerPart {
             t.pos.y = s.getTPos()[lp].z;
             t.value = 1;
             ctx.sFoodStore.addFood (t);
-            float f1 = s.getGrowLength(-1);
             gd.mcont.vp.curLen += gd.gd1.sn.getGrowLength(-1);
         }
         if (!s.isSpeeding() && s.getSpeedTime() > 3 && s.getLength() > s.getInitLength() * 3) {
@@ -509,7 +505,6 @@ public class ServerPart {
             t.pos.y = s.getTPos()[lp].z;
             t.value = 1;
             ctx.sFoodStore.addFood (t);
-            float f1 = s.getGrowLength(-1);
             gd.mcont.vp.curLen += gd.gd1.sn.getGrowLength(-1);
         }
     }
@@ -632,7 +627,6 @@ public class ServerPart {
         FoodStore.Food [] foodDelta1 = result.ToArray();
         int lim = 100;
         int num = 0;
-        int num1 = 0;
         int num2 = 0;
         int sentFood = 0;
         if (foodDelta1 != null) {
@@ -669,9 +663,6 @@ public class ServerPart {
         foreach (Msg1.GameData cd in clientList) {
             int lim1 = 1000;
             int num = 0;
-            float lim2 = 1.0f;
-            num = 0;
-            lim2 = 0;
             NetworkWriter nw = new NetworkWriter ();
             foreach (Msg1.GameData cd1 in clientList) {
                 if (num + getWriteBytes(cd1) < lim1) { 

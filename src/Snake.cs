@@ -44,7 +44,6 @@ public class Snake : MessageBase {
 	}
 	private static float initLen = 0;//test code
 	public void genFoodRemains(FoodStore fs){
-		System.Random rm = new System.Random (0);
 		float perFoodValue = getScore () / pos.Count;
 		for (int i = 0; i < pos.Count; ++i) {
 			int foodCnt = (int)(perFoodValue);
@@ -63,7 +62,6 @@ public class Snake : MessageBase {
 					Context.getContext().floorHSize * 0.85f * Context.getContext().floorHSize * 0.85f) {
 					continue;
 				}
-				float rm1 = rnd (0, 1);
 				newFood.value = 5;
 			
 				fs.addFood (newFood);
@@ -260,8 +258,7 @@ public class Snake : MessageBase {
 		return f;
 	}
 	public float getScore () {
-		float score = width * unitCoef * (getLength () * unitCoef); 
-		return score;
+		return width * unitCoef * (getLength () * unitCoef);
 	}
 
 	public float getVolume () {		

@@ -17,8 +17,6 @@ public class TestFood : MonoBehaviour {
     {
         float floorHSz = 5;
         int foodHSc = 50;
-        float foodDist = 1.1f * floorHSz;
-        float finessDist = 0;
         foodHSc = (int)(floorHSz * k1);
         Vector2 p = new Vector2(5, 5);
         float dist = 1.5f;
@@ -63,7 +61,6 @@ public class TestFood : MonoBehaviour {
 		float floorHSz = 5;
 		int foodHSc = 50;
 		float foodDist = 0.02f * floorHSz;
-		float finessDist = 0;
 		foodHSc = (int)(floorHSz * k1);
 		FoodStore fs = new FoodStore (floorHSz, foodHSc);
 		System.Random r = new System.Random (1);

@@ -12,7 +12,7 @@ public class AttackAction
 	private SpeedAction speed;
 	private float dir;
 	private float state;
-	private int i12;
+	private int startCount;
 	private float f1,f2;
 	public AttackAction(BotObject bo)
 	{
@@ -34,7 +34,7 @@ public class AttackAction
 		turn=new TurnAction(bo);
 		speed.Start(0.9f);
 		state=1;
-		++i12;
+		++startCount;
 	}
 	public void Stop()
 	{

@@ -280,10 +280,10 @@ public class ClientPart   {
 				cdf.gd1.sn.setLength (ms.curLen);
 				break;
 			case Msg1.MCode11.delSnake:
-				Msg1.DelSnake cs9 = nr.ReadMessage<Msg1.DelSnake> ();
-				cdf = getGDByObjectId (cs9.objectId);
+				Msg1.DelSnake delMsg = nr.ReadMessage<Msg1.DelSnake> ();
+				cdf = getGDByObjectId (delMsg.objectId);
 				if (cdf == null) {
-					Debug.Log ("=client: no snake found for delete snake msg "+cs9.objectId);
+					Debug.Log ("=client: no snake found for delete snake msg "+delMsg.objectId);
 				}
 				if (cdf != null && cdf.state == 0) {
 					cdf.state = 1;
@@ -388,16 +388,16 @@ public class ClientPart   {
 		}//end while
 	}
 	private void printFlags(){
-		Debug.Log ("===Flags: List countt="+clientList.Count+" "+k12);
-		k12++;
+		Debug.Log ("===Flags: List countt="+clientList.Count+" "+printCount);
+		printCount++;
 		foreach (Msg1.GameData gd3 in clientList) {
-			Debug.Log ("oId="+gd3.gd1.objectId+" cId="+gd3.nh.connectionId+" state="+gd3.state+" flags="+gd3.flags.ToString("X4")+" .flags="+gd3.gd1.flags.ToString("X4")+" "+k12);
-			k12++;
+			Debug.Log ("oId="+gd3.gd1.objectId+" cId="+gd3.nh.connectionId+" state="+gd3.state+" flags="+gd3.flags.ToString("X4")+" .flags="+gd3.gd1.flags.ToString("X4")+" "+printCount);
+			printCount++;
 		}
-		Debug.Log ("===Flags print ends "+k12+" keepMyAlive="+ctx.keepMyAlive);
-		k12++;
+		Debug.Log ("===Flags print ends "+printCount+" keepMyAlive="+ctx.keepMyAlive);
+		printCount++;
 	}
-	int k12 = 0;
+	int printCount = 0;
 	public void updateClientPhysics(float dt){
 		// With no connection inside the connect timer, the attempt is marked refused and closed.
 		if (!localRun && (ctx.clientState & ctx.C_CONNECTING) > 0  && connectTimer.intPassed ()) {

@@ -220,9 +220,9 @@ public class Context
 		}
 		for (int i=0;i<100;++i)
 		{
-			float func=2f*((float)rr.NextDouble()-0.5f)*BOARD_SIZE;
-			float X=2f*((float)rr.NextDouble()-0.5f)*BOARD_SIZE;
-			Vector2 v=new Vector2(func,X);
+			float x=2f*((float)rr.NextDouble()-0.5f)*BOARD_SIZE;
+			float z=2f*((float)rr.NextDouble()-0.5f)*BOARD_SIZE;
+			Vector2 v=new Vector2(x,z);
 			float dist=0.5f*((float)rr.NextDouble());
 			List <FoodStore.Food> ff=fs.getFoodAround(v,dist);
 			List <FoodStore.Food> ff1=fs.getFoodAround1(v,dist);

@@ -54,7 +54,7 @@ public class NetworkPart : MonoBehaviour
     byte unrelServerChannel;
 
     List<NetHandle> conList = new List<NetHandle>();
-    int i1 = 0;
+    int eventNum = 0;
 
     // Use this for initialization
     void Awake()
@@ -241,7 +241,7 @@ public class NetworkPart : MonoBehaviour
         {
             case UnityEngine.Networking.NetworkEventType.Nothing: t = 0; break;
             case NetworkEventType.ConnectEvent:
-                Debug.Log("======111=====serverUpdateReceive: ConnectEvent m_hostId=" + hostId + " conId=" + conId +" i="+i1); i1++;
+                Debug.Log("======111=====serverUpdateReceive: ConnectEvent m_hostId=" + hostId + " conId=" + conId +" i="+eventNum); eventNum++;
                 string address;
                 int port;
                 NetworkID network;
@@ -277,18 +277,18 @@ public class NetworkPart : MonoBehaviour
                     // connection id, so ids stay unique across both hosts.
                     nh.connectionId = NetHandle.genUniqueId();
                     conList.Add(nh);
-                  Debug.Log("======222=====serverUpdateReceive: ConnectEvent m_hostId=" + hostId + " conId=" + conId +" i="+i1); i1++;
+                  Debug.Log("======222=====serverUpdateReceive: ConnectEvent m_hostId=" + hostId + " conId=" + conId +" i="+eventNum); eventNum++;
                     ctx.sPart.clientConnected(nh,ndetail);
                 }
                 break;
             case NetworkEventType.DisconnectEvent:
-                Debug.Log("=========111====serverUpdateReceive: DisconnectEvent m_hostId=" + hostId + " conId=" + conId + " i=" + i1); i1++;
+                Debug.Log("=========111====serverUpdateReceive: DisconnectEvent m_hostId=" + hostId + " conId=" + conId + " i=" + eventNum); eventNum++;
                 nh=getNetHandle(hostId, conId);
                 if(nh!=null)
                 {
                     // The server part is told before the handle is removed, so the handle can
                     // still be found during its cleanup.
-                    ctx.sPart.clientDisonnected(nh);
+                    ctx.sPart.clientDisconnected(nh);
                     conList.Remove(nh);
                 }
                 if(nh==null)

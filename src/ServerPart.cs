@@ -59,7 +59,7 @@ public class ServerPart {
         }
     }
 
-    public void clientDisonnected (NetHandle nh) {
+    public void clientDisconnected (NetHandle nh) {
         Debug.Log ("clientDisconnected: host="+nh.hostId + " conId=" + nh.conId +" connectionId="+nh.connectionId);
 
         Msg1.GameData gd = clientList.FirstOrDefault (item => item.connectionId == nh.connectionId);
@@ -90,7 +90,6 @@ public class ServerPart {
     }
 
     public void processClientData(NetHandle nh, byte [] buffer) { 
-        Msg1.MCode11 code = (Msg1.MCode11)buffer[0];
         Msg1.GameData gd = getGDBySessionId (nh.connectionId);
         if (gd != null) {
             gd.packRcvd++;
@@ -105,55 +104,55 @@ public class ServerPart {
                 unkMsgRcvd++;
             }
 
-            Msg1.GameData gd1;
-            Msg1.MCode11 mesg1 = (Msg1.MCode11) nr.ReadByte();
-            switch (mesg1) {
+            Msg1.GameData cd;
+            Msg1.MCode11 msgCode = (Msg1.MCode11) nr.ReadByte();
+            switch (msgCode) {
             case Msg1.MCode11.newCD:
                 Msg1.InitSnake si = nr.ReadMessage<Msg1.InitSnake> ();
                 si.sn = Snake.read (nr);
-                gd1 = getGDByObjectId (si.objectId);
+                cd = getGDByObjectId (si.objectId);
 
-                if (gd1 == null) {
-                    gd1 = new Msg1.GameData ();
-                    gd1.nh = nh;
-                    gd1.flags = si.flags & ~(Msg1.SBOT | Msg1.NO_COLIDE);
-                    if ((gd1.flags & Msg1.LBOT) > 0) {               
-                        gd1.flags = gd1.flags & ~Msg1.LBOT;
-                        gd1.flags = gd1.flags | Msg1.RBOT;
+                if (cd == null) {
+                    cd = new Msg1.GameData ();
+                    cd.nh = nh;
+                    cd.flags = si.flags & ~(Msg1.SBOT | Msg1.NO_COLIDE);
+                    if ((cd.flags & Msg1.LBOT) > 0) {               
+                        cd.flags = cd.flags & ~Msg1.LBOT;
+                        cd.flags = cd.flags | Msg1.RBOT;
                     }
-                    if ((gd1.flags & Msg1.LHUM) > 0) {               
-                        gd1.flags = gd1.flags & ~Msg1.LHUM;
-                        gd1.flags = gd1.flags | Msg1.RHUM;
+                    if ((cd.flags & Msg1.LHUM) > 0) {               
+                        cd.flags = cd.flags & ~Msg1.LHUM;
+                        cd.flags = cd.flags | Msg1.RHUM;
                     }
-                    gd1.gd1 = si;
+                    cd.gd1 = si;
 
-                    if (gd1.gd1.clientSnake == 1) {
-                        gd1.connectionId = nh.connectionId; 
-                        gd1.gd1.clientSnake = 0;
-                        Debug.Log ("Server : New CLIENT MAIN connectionId=" + gd1.connectionId + " objId=" + si.objectId + " flags=" + gd1.flags.ToString ("X4") +" conId="+gd1.nh.conId+" hostId="+gd1.nh.hostId);
+                    if (cd.gd1.clientSnake == 1) {
+                        cd.connectionId = nh.connectionId; 
+                        cd.gd1.clientSnake = 0;
+                        Debug.Log ("Server : New CLIENT MAIN connectionId=" + cd.connectionId + " objId=" + si.objectId + " flags=" + cd.flags.ToString ("X4") +" conId="+cd.nh.conId+" hostId="+cd.nh.hostId);
                     } else {
-                        Debug.Log ("Server : New CLIENT BOT connectionId=" + gd1.connectionId + " objId=" + si.objectId + " flags=" + gd1.flags.ToString ("X4") +" conId="+gd1.nh.conId+" hostId="+gd1.nh.hostId);
+                        Debug.Log ("Server : New CLIENT BOT connectionId=" + cd.connectionId + " objId=" + si.objectId + " flags=" + cd.flags.ToString ("X4") +" conId="+cd.nh.conId+" hostId="+cd.nh.hostId);
                     }
-                    gd1.mcont.vp.curLen = gd1.gd1.sn.getLength ();
-                    clientList.Add (gd1);
+                    cd.mcont.vp.curLen = cd.gd1.sn.getLength ();
+                    clientList.Add (cd);
                 } else {
-                    Debug.Log ("222Server : Duplicate CLIENT objId=" + si.objectId + " cd.nh.conId=" + gd1.nh.conId + " cd1.nh.conId=" + nh.conId + " flags=" + gd1.flags.ToString ("X4"));
+                    Debug.Log ("222Server : Duplicate CLIENT objId=" + si.objectId + " cd.nh.conId=" + cd.nh.conId + " cd1.nh.conId=" + nh.conId + " flags=" + cd.flags.ToString ("X4"));
                 }
                 break;
             case Msg1.MCode11.moveSnake:
                 Msg1.MoveSnake ms = nr.ReadMessage<Msg1.MoveSnake> ();
-                gd1 = getGDByObjectId (ms.objectId);
-                if (gd1 == null || !isOwnedBy (gd1, nh)) {
+                cd = getGDByObjectId (ms.objectId);
+                if (cd == null || !isOwnedBy (cd, nh)) {
                     break;
                 }
 
-                if ((gd1.flags & Msg1.RHUM) > 0 || (gd1.flags & Msg1.RBOT) > 0) {
-                    gd1.gd1.sn.curPos = ms.curPos;
-                    gd1.gd1.sn.speed = ms.speed; 
-                    gd1.gd1.sn.rotSpeed = ms.rotSpeed; 
-                    gd1.gd1.sn.tgtAng = ms.tgtAng; 
-                    gd1.gd1.sn.curAng = ms.curAng; 
-                    gd1.gd1.sn.setLength (ms.curLen);
+                if ((cd.flags & Msg1.RHUM) > 0 || (cd.flags & Msg1.RBOT) > 0) {
+                    cd.gd1.sn.curPos = ms.curPos;
+                    cd.gd1.sn.speed = ms.speed; 
+                    cd.gd1.sn.rotSpeed = ms.rotSpeed; 
+                    cd.gd1.sn.tgtAng = ms.tgtAng; 
+                    cd.gd1.sn.curAng = ms.curAng; 
+                    cd.gd1.sn.setLength (ms.curLen);
                 }
                 if (gd != null) {
                     NetworkWriter nw = new NetworkWriter ();
@@ -164,52 +163,52 @@ public class ServerPart {
                 break;
             case Msg1.MCode11.deadSnake:
                 Msg1.DeadSnake ds = nr.ReadMessage<Msg1.DeadSnake> ();
-                gd1 = getGDByObjectId (ds.objectId);
-                if (gd1 != null && isOwnedBy (gd1, nh)) {
-                    if (gd1.state == 0) {
-                        gd1.state = 1;
+                cd = getGDByObjectId (ds.objectId);
+                if (cd != null && isOwnedBy (cd, nh)) {
+                    if (cd.state == 0) {
+                        cd.state = 1;
                     }
                 }
                 break;
             case Msg1.MCode11.snakeName:
                 Msg1.SnakeName sname = nr.ReadMessage<Msg1.SnakeName>();
-                gd1 = getGDByObjectId(sname.objectId);
-                if (gd1 != null && isOwnedBy(gd1, nh)) {
-                    gd1.gd1.name = sname.name;
-                    if(gd1.gd1.rs != null)
-                        gd1.gd1.rs.gMain.name = gd1.gd1.name;
-                    if(gd1.gd1.sn.style != sname.style) {
-                        gd1.gd1.sn.style = sname.style;
-                        if(gd1.gd1.rs != null)
-                            gd1.gd1.rs.refreshUI();
+                cd = getGDByObjectId(sname.objectId);
+                if (cd != null && isOwnedBy(cd, nh)) {
+                    cd.gd1.name = sname.name;
+                    if(cd.gd1.rs != null)
+                        cd.gd1.rs.gMain.name = cd.gd1.name;
+                    if(cd.gd1.sn.style != sname.style) {
+                        cd.gd1.sn.style = sname.style;
+                        if(cd.gd1.rs != null)
+                            cd.gd1.rs.refreshUI();
                     }
-                    Debug.Log ("=======GOT NAME MSG =================cd.flags=" + gd1.flags.ToString("X4") + " sname.flags=" + sname.flags.ToString("X4") + " name=" + sname.name);
-                    gd1.flags = sname.flags & ~(Msg1.SBOT | Msg1.NO_COLIDE);
-                    if ((gd1.flags & Msg1.LBOT) > 0) {               
-                        gd1.flags = gd1.flags & ~Msg1.LBOT;
-                        gd1.flags = gd1.flags | Msg1.RBOT;
+                    Debug.Log ("=======GOT NAME MSG =================cd.flags=" + cd.flags.ToString("X4") + " sname.flags=" + sname.flags.ToString("X4") + " name=" + sname.name);
+                    cd.flags = sname.flags & ~(Msg1.SBOT | Msg1.NO_COLIDE);
+                    if ((cd.flags & Msg1.LBOT) > 0) {               
+                        cd.flags = cd.flags & ~Msg1.LBOT;
+                        cd.flags = cd.flags | Msg1.RBOT;
                     }
-                    if ((gd1.flags & Msg1.LHUM) > 0) {               
-                        gd1.flags = gd1.flags & ~Msg1.LHUM;
-                        gd1.flags = gd1.flags | Msg1.RHUM;
+                    if ((cd.flags & Msg1.LHUM) > 0) {               
+                        cd.flags = cd.flags & ~Msg1.LHUM;
+                        cd.flags = cd.flags | Msg1.RHUM;
                     }
                 }
                 break;
             case Msg1.MCode11.clientStat:
                 Msg1.ClientStat clientStat = nr.ReadMessage<Msg1.ClientStat>();
-                gd1 = getGDBySessionId(nh.connectionId);
-                if (gd1 != null) {
-                    gd1.viewDist = clientStat.viewDist;
-                    if ((gd1.flags & Msg1.RHUM) > 0) {
-                        sendCloseListMessage(gd1);
-                        gd1.closeList = ut.getAtDistance(gd1, clientList); 
-                        updateSnakesInView(gd1);
-                        gd1.closeListOld = gd1.closeList;
+                cd = getGDBySessionId(nh.connectionId);
+                if (cd != null) {
+                    cd.viewDist = clientStat.viewDist;
+                    if ((cd.flags & Msg1.RHUM) > 0) {
+                        sendCloseListMessage(cd);
+                        cd.closeList = ut.getAtDistance(cd, clientList); 
+                        updateSnakesInView(cd);
+                        cd.closeListOld = cd.closeList;
                     }
                 }
                 break;
             default:
-                Debug.Log ("Server : unexpected code  " + (byte)mesg1);
+                Debug.Log ("Server : unexpected code  " + (byte)msgCode);
                 runL = false;
                 break;
             }
@@ -322,17 +321,17 @@ public class ServerPart {
             }
         }
     }
-    int k12 = 0;
+    int printCount = 0;
     private void printFlags() {
-        Debug.Log ("===Flags: List countt=" + clientList.Count + " " + k12);
-        k12++;
+        Debug.Log ("===Flags: List countt=" + clientList.Count + " " + printCount);
+        printCount++;
         foreach (Msg1.GameData cd in clientList) {
             Debug.Log ("oId=" + cd.gd1.objectId + " cId=" + cd.connectionId + " state=" + cd.state + " s=" + cd.msgSent + " r=" + 
-                " flags=" + cd.flags.ToString ("X4") + " .flags=" + cd.gd1.flags.ToString ("X4") + " " + k12);
-            k12++;
+                " flags=" + cd.flags.ToString ("X4") + " .flags=" + cd.gd1.flags.ToString ("X4") + " " + printCount);
+            printCount++;
         }
-        Debug.Log ("===Flags print ends " + k12+" keepMyAlive="+ctx.keepMyAlive);
-        k12++;
+        Debug.Log ("===Flags print ends " + printCount+" keepMyAlive="+ctx.keepMyAlive);
+        printCount++;
     }
 
     public void updateServerPhysics(float dt) {
@@ -701,12 +700,12 @@ public class ServerPart {
     }
 
     Msg1.GameData getGDBySessionId(int i) {
-        Msg1.GameData gd1 = clientList.FirstOrDefault (item => item.connectionId == i);
-        if (gd1 != null) {
-            if (gd1.connectionId != i) {
+        Msg1.GameData cd = clientList.FirstOrDefault (item => item.connectionId == i);
+        if (cd != null) {
+            if (cd.connectionId != i) {
                 return null;
             } else {
-                return gd1;
+                return cd;
             }
         } else {
             return null;
@@ -717,12 +716,12 @@ public class ServerPart {
     }
 
     Msg1.GameData getGDByObjectId(int i) {
-        Msg1.GameData gd1 = clientList.FirstOrDefault (item => item.gd1.objectId == i);
-        if (gd1 != null) {
-            if (gd1.gd1.objectId != i) {
+        Msg1.GameData cd = clientList.FirstOrDefault (item => item.gd1.objectId == i);
+        if (cd != null) {
+            if (cd.gd1.objectId != i) {
                 return null;
             } else {
-                return gd1;
+                return cd;
             }
         } else {
             return null;

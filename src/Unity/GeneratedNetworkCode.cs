@@ -24,7 +24,7 @@ public class GeneratedNetworkCode
 	/// <summary>
 	/// Produces the same format as _WriteArrayString_None.
 	/// </summary>
-	public static void eg (NetworkWriter writer, string[] value)
+	public static void WriteArrayString (NetworkWriter writer, string[] value)
 	{
 		if (value == null) { writer.Write((UInt16)0); return; }
 		UInt16 arrayLength = (UInt16)value.Length;
